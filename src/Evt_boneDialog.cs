@@ -410,7 +410,7 @@ public class Evt_boneDialog : MonoBehaviour
 
                     dpw.text = v_sp.ColliderGroups[iii].gameObject.name;
                     existBonelist.options.Add(dpw);
-                    HasColliderGroups.Add(SelectedBoneTransform);
+                    HasColliderGroups.Add(v_sp.ColliderGroups[iii].transform);
                 }
             }
             else

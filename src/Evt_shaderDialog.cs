@@ -85,7 +85,7 @@ public class Evt_shaderDialog : MonoBehaviour
         }else if(TargetSaveData.ShaderName.ToLower() == "vrm/mtoon"){
             TargetSaveData.ShadeTextureColor = $"#{UnityEngine.ColorUtility.ToHtmlStringRGBA(omatinfo.material.GetColor("_ShadeColor"))}";;
             TargetSaveData.RenderingType = omatinfo.material.GetFloat("_BlendMode");
-            TargetSaveData.Metallic = omatinfo.material.GetFloat("_CullMode");
+            TargetSaveData.CullMode = omatinfo.material.GetFloat("_CullMode");
             TargetSaveData.ShadeToony = omatinfo.material.GetFloat("_ShadeToony");
             TargetSaveData.RimColor = $"#{UnityEngine.ColorUtility.ToHtmlStringRGBA(omatinfo.material.GetColor("_RimColor"))}";;
             TargetSaveData.RimFresnelPower = omatinfo.material.GetFloat("_RimFresnelPower");

@@ -246,6 +246,7 @@ namespace RalleLin
                 TargetMeta.OtherLicenseUrl = LoadedProject.Meta.OtherLicenseUrl;
                 TargetMeta.ViolentUssage = LoadedProject.Meta.ViolentUssage;
                 TargetMeta.SexualUssage = LoadedProject.Meta.SexualUssage;
+                TargetMeta.CommercialUssage = LoadedProject.Meta.CommercialUssage;
 
                 vrmtitle.text = TargetMeta.Title;
                 vrmversion.text = TargetMeta.Version;
