@@ -143,6 +143,7 @@ namespace UnityEngine
         internal List<Component> comps = new();
         bool m_Active = true;
         public Transform transform { get; private set; }
+        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public GameObject() : this("New Game Object") { }
