@@ -15,7 +15,11 @@ namespace UnityEngine
     public static class Resources
     {
         internal static readonly Dictionary<string, Object> registry = new();
-        public static void Register(string name, Object asset) => registry[name] = asset;
+        public static void Register(string name, Object asset)
+        {
+            registry[name] = asset;
+            if (asset is GameObject g) foreach (var t in g.GetComponentsInChildren<Transform>(true)) t.gameObject.isAsset = true;
+        }
         public static Object Load(string path) => registry.TryGetValue(path, out var o) && o ? o : null;
         public static T Load<T>(string path) where T : Object => Load(path) as T;
     }

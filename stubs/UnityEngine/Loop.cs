@@ -55,12 +55,12 @@ namespace UnityEngine
             for (int i = 0; i < comps.Count; i++)
             {
                 var c = comps[i];
-                if (c.started || !c.awoken || c.destroyed || !c.go.activeInHierarchy || c is Behaviour b && !b.enabled) continue;
+                if (c.started || !c.awoken || c.destroyed || c.go.isAsset || !c.go.activeInHierarchy || c is Behaviour b && !b.enabled) continue;
                 c.started = true;
                 Send(c, "Start");
             }
             foreach (var c in comps.ToArray())
-                if (c is MonoBehaviour m && m.started && !m.destroyed && m.enabled && m.go.activeInHierarchy) Send(m, "Update");
+                if (c is MonoBehaviour m && m.started && !m.destroyed && !m.go.isAsset && m.enabled && m.go.activeInHierarchy) Send(m, "Update");
             foreach (var co in coroutines.ToArray())
                 if (!co.done) { if (co.owner.destroyed) co.done = true; else Step(co); }
             coroutines.RemoveAll(co => co.done);

@@ -77,12 +77,12 @@ namespace UnityEngine
         {
             get
             {
-                float r12 = 2 * (y * z - w * x), r02 = 2 * (x * z + w * y), r22 = 1 - 2 * (x * x + y * y);
-                float r10 = 2 * (x * y + w * z), r11 = 1 - 2 * (x * x + z * z), r20 = 2 * (x * z - w * y), r00 = 1 - 2 * (y * y + z * z);
-                float ex = MathF.Asin(Math.Clamp(-r12, -1f, 1f)), ey, ez;
-                if (MathF.Abs(r12) < 0.99999f) { ey = MathF.Atan2(r02, r22); ez = MathF.Atan2(r10, r11); }
-                else { ey = MathF.Atan2(-r20, r00); ez = 0; }
-                static float N(float rad) { var d = rad * Mathf.Rad2Deg % 360; if (d < 0) d += 360; return d >= 360 ? 0 : d; }
+                double X = x, Y = y, Z = z, W = w, r12 = 2 * (Y * Z - W * X), r02 = 2 * (X * Z + W * Y), r22 = 1 - 2 * (X * X + Y * Y);
+                double r10 = 2 * (X * Y + W * Z), r11 = 1 - 2 * (X * X + Z * Z), r20 = 2 * (X * Z - W * Y), r00 = 1 - 2 * (Y * Y + Z * Z), cx = Math.Sqrt(r10 * r10 + r11 * r11);
+                double ex = Math.Atan2(-r12, cx), ey, ez;
+                if (cx > 1e-6) { ey = Math.Atan2(r02, r22); ez = Math.Atan2(r10, r11); }
+                else { ey = Math.Atan2(-r20, r00); ez = 0; }
+                static float N(double rad) { var d = (float)Math.Round(rad * 180 / Math.PI, 4) % 360; if (d < 0) d += 360; return d >= 360 ? 0 : d + 0f; }
                 return new(N(ex), N(ey), N(ez));
             }
         }

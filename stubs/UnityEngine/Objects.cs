@@ -56,6 +56,7 @@ namespace UnityEngine
             foreach (var g in gos)
             {
                 Cloner.RemapFields(g, map, true);
+                g.isAsset = false;
                 foreach (var comp in g.comps) { Cloner.RemapFields(comp, map, true); comp.awoken = comp.started = false; PlayerLoop.comps.Add(comp); }
                 PlayerLoop.objects.Add(g);
             }
@@ -141,6 +142,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal List<Component> comps = new();
+        internal bool isAsset;
         bool m_Active = true;
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
@@ -191,7 +193,7 @@ namespace UnityEngine
             Walk(transform);
             return r.ToArray();
         }
-        public static GameObject Find(string name) => PlayerLoop.objects.FirstOrDefault(g => !g.destroyed && g.name == name && g.activeInHierarchy);
+        public static GameObject Find(string name) => PlayerLoop.objects.FirstOrDefault(g => !g.destroyed && !g.isAsset && g.name == name && g.activeInHierarchy);
     }
 
     public class Component : Object
