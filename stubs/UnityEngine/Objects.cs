@@ -104,6 +104,7 @@ namespace UnityEngine
             if (v is Array a)
             {
                 var na = (Array)a.Clone(); map[v] = na;
+                if (t.GetElementType().IsValueType || t.GetElementType() == typeof(string)) return na;
                 for (int i = 0; i < na.Length; i++) na.SetValue(Remap(a.GetValue(i), map), i);
                 return na;
             }
