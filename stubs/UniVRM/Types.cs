@@ -26,7 +26,6 @@ namespace VRM
     public struct BlendShapeKey
     {
         public string Name;
-        public BlendShapeKey(string name) { Name = name; }
         public override string ToString() => Name ?? "";
     }
 

@@ -21,7 +21,6 @@ namespace UnityEngine
             if (asset is GameObject g) foreach (var t in g.GetComponentsInChildren<Transform>(true)) t.gameObject.isAsset = true;
         }
         public static Object Load(string path) => registry.TryGetValue(path, out var o) && o ? o : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 
     public class Shader : Object
@@ -52,15 +51,12 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
-        public void SetInt(string name, int value) => floats[name] = value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var v) ? v : default;
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var v) ? v : null;
         public bool HasProperty(string name) => floats.ContainsKey(name) || colors.ContainsKey(name) || textures.ContainsKey(name);
         public void EnableKeyword(string k) { if (!keywords.Contains(k)) keywords.Add(k); }
-        public void DisableKeyword(string k) => keywords.Remove(k);
         public bool IsKeywordEnabled(string k) => keywords.Contains(k);
         public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = (value ?? Array.Empty<string>()).Distinct().ToList(); }
         public string[] GetTexturePropertyNames() => textures.Keys.ToArray();
@@ -82,13 +78,11 @@ namespace UnityEngine
         public override int width => w;
         public override int height => h;
         public void Reinitialize(int width, int height) { w = width; h = height; data = new byte[w * h * 4]; }
-        public byte[] GetRawTextureData() => (byte[])data.Clone();
         public void LoadRawTextureData(byte[] bytes)
         {
             if (bytes == null || bytes.Length < data.Length) throw new ArgumentException("LoadRawTextureData: not enough data provided");
             Array.Copy(bytes, data, data.Length);
         }
-        public void Apply() { }
         internal static byte[] Flip(byte[] src, int w, int h)
         {
             var dst = new byte[src.Length];

@@ -7,8 +7,6 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public class PersistentCall
@@ -25,9 +23,6 @@ namespace UnityEngine.Events
         [NonSerialized] List<Delegate> m_Calls;
         public void AddPersistentListener(Object target, string methodName, object argument = null) =>
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
-        protected void Add(Delegate d) => (m_Calls ??= new()).Add(d);
-        protected void Remove(Delegate d) => m_Calls?.Remove(d);
-        public void RemoveAllListeners() => m_Calls?.Clear();
         protected void Fire(object[] args)
         {
             foreach (var c in m_PersistentCalls.ToArray())
@@ -61,16 +56,12 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() => Fire(Array.Empty<object>());
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) => Fire(new object[] { arg0 });
     }
 }

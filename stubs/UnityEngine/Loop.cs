@@ -34,7 +34,6 @@ namespace UnityEngine
             }
         }
         static readonly UnityContext context = new();
-        public static SynchronizationContext Context => context;
 
         public static void Run(Action action)
         {

@@ -149,7 +149,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -203,20 +202,15 @@ namespace UnityEngine
         internal bool awoken, started;
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
         public override string name { get => go.name; set => go.name = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
     }
 
     public class Behaviour : Component
     {
         [SerializeField] bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isActiveAndEnabled => m_Enabled && go.activeInHierarchy;
     }
 
     public class Coroutine
@@ -236,7 +230,6 @@ namespace UnityEngine
             if (!c.done) PlayerLoop.coroutines.Add(c);
             return c;
         }
-        public void StopAllCoroutines() { foreach (var c in PlayerLoop.coroutines) if (c.owner == (object)this) c.done = true; }
     }
 
     public class Transform : Component
@@ -247,10 +240,8 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
         public Transform parent { get => parent_; internal set => parent_ = value; }
-        public Transform root => parent_ is null ? this : parent_.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parent_ is null ? 0 : parent_.children.IndexOf(this);
         public Transform Find(string n)
         {
             var t = this;
@@ -299,6 +290,5 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 anchoredPosition { get; set; }
-        public Vector2 sizeDelta { get; set; }
     }
 }

@@ -8,8 +8,6 @@ namespace UnityEngine
         [SerializeField] Material[] m_Materials = Array.Empty<Material>();
         public bool enabled { get; set; } = true;
         public Material[] sharedMaterials { get => m_Materials; set => m_Materials = value ?? Array.Empty<Material>(); }
-        public Material[] materials { get => m_Materials; set => sharedMaterials = value; }
-        public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = new[] { value }; }
         internal virtual Mesh RenderMesh => GetComponent<MeshFilter>()?.sharedMesh;
         public Bounds bounds
         {
@@ -29,7 +27,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -38,8 +35,6 @@ namespace UnityEngine
     {
         [SerializeField] float[] m_Weights = Array.Empty<float>();
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = Array.Empty<Transform>();
-        public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
         internal override Mesh RenderMesh => sharedMesh;
         public void SetBlendShapeWeight(int index, float value)
@@ -50,12 +45,8 @@ namespace UnityEngine
         public float GetBlendShapeWeight(int index) => index < m_Weights.Length ? m_Weights[index] : 0;
     }
 
-    public class Collider : Component { public bool enabled { get; set; } = true; }
-    public class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-    }
+    public class Collider : Component { }
+    public class BoxCollider : Collider { }
 
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
     public class AnimationClip : Object { public float length { get; set; } }
@@ -104,8 +95,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message?.ToString());
-        public static void LogWarning(object message) => Log(message);
-        public static void LogError(object message) => Log(message);
         public static void LogException(Exception e)
         {
             Console.Out.WriteLine($"{e.GetType().Name}: {e.Message}");

@@ -16,7 +16,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
-        public override Texture mainTexture => sprite ? sprite.texture : null;
     }
 
     public class RawImage : Graphic
@@ -57,7 +56,6 @@ namespace UnityEngine.UI
         public UnityEvent<float> onValueChanged = new();
         public float minValue { get => m_MinValue; set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value, true); } } }
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } } }
         public float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
         void Set(float input, bool notify)
@@ -91,7 +89,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
@@ -107,8 +104,6 @@ namespace UnityEngine.UI
             m_Value = Mathf.Clamp(v, 0, m_Options.Count - 1);
             if (notify) onValueChanged.Invoke(m_Value);
         }
-        public void RefreshShownValue() { }
         public void AddOptions(List<string> list) { foreach (var s in list) m_Options.Add(new OptionData(s)); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
     }
 }
