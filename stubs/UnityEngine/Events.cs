@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine (not the real engine): UnityEvent with runtime and persistent listeners, and UIBehaviour.
+// Stand-in for Unity's UnityEngine (not the real engine): UnityEvent with persistent listeners (as the scene wires them), and UIBehaviour.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +20,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [SerializeField] List<PersistentCall> m_PersistentCalls = new();
-        [NonSerialized] List<Delegate> m_Calls;
         public void AddPersistentListener(Object target, string methodName, object argument = null) =>
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
         protected void Fire(object[] args)
@@ -36,7 +35,6 @@ namespace UnityEngine.Events
                 var a = m.GetParameters().Select((p, i) => i < pass.Length ? pass[i] : p.DefaultValue).ToArray();
                 Call(() => m.Invoke(c.target, a));
             }
-            if (m_Calls != null) foreach (var d in m_Calls.ToArray()) Call(() => d.DynamicInvoke(args));
         }
         static void Call(Func<object> f)
         {
