@@ -202,11 +202,9 @@ public class Evt_Dropdown : MonoBehaviour
                             ebd.SelectedBoneTransform = ebd.ColliderGroupBones[dropdown.value];
                             if (ebd.SelectedBoneTransform != null)
                             {
-                                // 選択ボーンのコライダーグループ(無ければ球体コライダー1つで作成)
+                                // 選択ボーンのコライダーグループ(無ければ作成)
                                 if (!ebd.SelectedBoneTransform.gameObject.TryGetComponent(out VRMSpringBoneColliderGroup vcg))
                                     vcg = ebd.SelectedBoneTransform.gameObject.AddComponent<VRMSpringBoneColliderGroup>();
-                                if (vcg.Colliders == null || vcg.Colliders.Length == 0)
-                                    vcg.Colliders = new VRMSpringBoneColliderGroup.SphereCollider[] { new VRMSpringBoneColliderGroup.SphereCollider() };
                                 ebd.SelectedCollider = vcg.Colliders[0];
                                 ebd.SetupColliderComponent();
                             }

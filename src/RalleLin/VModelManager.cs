@@ -971,7 +971,7 @@ namespace RalleLin
         {
             var vrm = new GltfExportSettings
             {
-                InverseAxis = Axes.X
+                InverseAxis = Axes.Z
             };
             return VRM.VRMExporter.Export(vrm, model, new RuntimeTextureSerializer()).ToGlbBytes();
         }

@@ -43,7 +43,7 @@ namespace VRM
     {
         [Serializable]
         public class SphereCollider { public Vector3 Offset; public float Radius; }
-        public SphereCollider[] Colliders = new SphereCollider[0];
+        public SphereCollider[] Colliders = new SphereCollider[] { new SphereCollider { Radius = 0.1f } };
     }
 
     public class glTF_VRM_extensions { }
@@ -52,14 +52,26 @@ namespace VRM
 
     public static class VRMBoneNormalizer
     {
-        public static GameObject Execute(GameObject go, bool forceTPose) => UnityEngine.Object.Instantiate(go);
+        // The copy's root stands unturned at the origin; its nodes carry the source's world pose.
+        public static GameObject Execute(GameObject go, bool forceTPose)
+        {
+            var copy = UnityEngine.Object.Instantiate(go);
+            var nodes = new List<Transform>();
+            for (int i = 0; i < copy.transform.childCount; i++) nodes.Add(copy.transform.GetChild(i));
+            foreach (var n in nodes) n.SetParent(null);
+            copy.transform.localPosition = Vector3.zero;
+            copy.transform.localRotation = Quaternion.identity;
+            copy.transform.localScale = Vector3.one;
+            foreach (var n in nodes) n.SetParent(copy.transform);
+            return copy;
+        }
     }
 }
 
 namespace UniGLTF
 {
     public interface IMaterialDescriptorGenerator { }
-    public enum Axes { X, Z }
+    public enum Axes { Z, X }
     public class GltfExportSettings { public Axes InverseAxis; }
 
     public class RuntimeGltfInstance : MonoBehaviour

@@ -24,7 +24,7 @@ namespace VRM
             materialGeneratorCallback?.Invoke(new glTF_VRM_extensions());
             var r = new VrmReader();
             RuntimeGltfInstance inst;
-            try { inst = r.Load(bytes, Path.GetFileNameWithoutExtension(path)); }
+            try { inst = r.Load(bytes); }
             catch (Exception e)
             {
                 if (r.Root != null) UnityEngine.Object.Destroy(r.Root);
@@ -50,11 +50,11 @@ namespace VRM
         static IEnumerable<JsonNode> A(JsonNode n) => n as JsonArray ?? Enumerable.Empty<JsonNode>();
         static IEnumerable<KeyValuePair<string, JsonNode>> O(JsonNode n) => n as JsonObject ?? Enumerable.Empty<KeyValuePair<string, JsonNode>>();
         static Vector3 V3(JsonNode n, Vector3 d = default) => n is JsonArray a ? new Vector3(F(a[0]), F(a[1]), F(a[2])) : n is JsonObject ? new Vector3(F(n["x"]), F(n["y"]), F(n["z"])) : d;
-        static Vector3 X(Vector3 v) => new Vector3(0f - v.x, v.y, v.z);
+        static Vector3 Z(Vector3 v) => new Vector3(v.x, v.y, 0f - v.z);
         static Color Col(JsonArray a) => new Color(F(a[0]), F(a[1]), F(a[2]), a.Count > 3 ? F(a[3]) : 1);
         static T E<T>(JsonNode n) where T : struct, Enum => Enum.TryParse(S(n), true, out T v) && Enum.IsDefined(v) ? v : default;
 
-        public RuntimeGltfInstance Load(byte[] b, string name)
+        public RuntimeGltfInstance Load(byte[] b)
         {
             if (b.Length < 20 || U(b, 0) != 0x46546C67) throw new InvalidDataException("not a glb (binary glTF) file");
             for (int p = 12; p + 8 <= b.Length;)
@@ -66,9 +66,9 @@ namespace VRM
                 p += len;
             }
             if (j is not JsonObject) throw new InvalidDataException("no glTF JSON chunk");
-            var vrm = j["extensions"]?["VRM"];
+            var vrm = j["extensions"]?["VRM"] ?? throw new InvalidDataException("not a VRM 0.x file: no VRM extension");
 
-            Root = new GameObject(name);
+            Root = new GameObject("VRM");
             var jn = j["nodes"] as JsonArray ?? new JsonArray();
             nodes = new Transform[jn.Count];
             for (int i = 0; i < nodes.Length; i++) nodes[i] = new GameObject(jn[i]["name"] != null ? S(jn[i]["name"]) : "node" + i).transform;
@@ -82,13 +82,13 @@ namespace VRM
             for (int i = 0; i < nodes.Length; i++)
             {
                 var t = nodes[i]; var nd = jn[i];
-                if (nd["translation"] != null) t.localPosition = X(V3(nd["translation"]));
-                if (nd["rotation"] is JsonArray q) t.localRotation = new Quaternion(F(q[0]), 0f - F(q[1]), 0f - F(q[2]), F(q[3]));
+                if (nd["translation"] != null) t.localPosition = Z(V3(nd["translation"]));
+                if (nd["rotation"] is JsonArray q) t.localRotation = new Quaternion(0f - F(q[0]), 0f - F(q[1]), F(q[2]), F(q[3]));
                 if (nd["scale"] != null) t.localScale = V3(nd["scale"]);
             }
 
             var jm = A(j["materials"]).ToList();
-            var mp = A(vrm?["materialProperties"]).ToList();
+            var mp = A(vrm["materialProperties"]).ToList();
             var mats = new List<Material>();
             for (int i = 0; i < jm.Count; i++)
             {
@@ -106,10 +106,10 @@ namespace VRM
                 smr.sharedMaterials = mm.Item2;
             }
 
-            var jmeta = vrm?["meta"];
+            var jmeta = vrm["meta"];
             var meta = ScriptableObject.CreateInstance<VRMMetaObject>();
             meta.name = "Meta";
-            meta.ExporterVersion = S(vrm?["exporterVersion"]);
+            meta.ExporterVersion = S(vrm["exporterVersion"]);
             meta.Title = S(jmeta?["title"]); meta.Version = S(jmeta?["version"]); meta.Author = S(jmeta?["author"]);
             meta.ContactInformation = S(jmeta?["contactInformation"]); meta.Reference = S(jmeta?["reference"]);
             meta.Thumbnail = Tex(I(jmeta?["texture"]));
@@ -123,7 +123,7 @@ namespace VRM
             Root.AddComponent<VRMMeta>().Meta = meta;
 
             var anim = Root.AddComponent<Animator>();
-            foreach (var hb in A(vrm?["humanoid"]?["humanBones"]))
+            foreach (var hb in A(vrm["humanoid"]?["humanBones"]))
             {
                 int n = I(hb["node"]);
                 if (Enum.TryParse(S(hb["bone"]), true, out HumanBodyBones bone) && Enum.IsDefined(bone) && bone != HumanBodyBones.LastBone && n >= 0 && n < nodes.Length)
@@ -131,12 +131,12 @@ namespace VRM
             }
             Root.AddComponent<VRMBlendShapeProxy>();
 
-            var sa = vrm?["secondaryAnimation"];
+            var sa = vrm["secondaryAnimation"];
             var groups = new List<VRMSpringBoneColliderGroup>();
             foreach (var cg in A(sa?["colliderGroups"]))
             {
                 var g = nodes[I(cg["node"])].gameObject.AddComponent<VRMSpringBoneColliderGroup>();
-                g.Colliders = A(cg["colliders"]).Select(c => new VRMSpringBoneColliderGroup.SphereCollider { Offset = X(V3(c["offset"])), Radius = F(c["radius"]) }).ToArray();
+                g.Colliders = A(cg["colliders"]).Select(c => new VRMSpringBoneColliderGroup.SphereCollider { Offset = Z(V3(c["offset"])), Radius = F(c["radius"]) }).ToArray();
                 groups.Add(g);
             }
             var bgs = A(sa?["boneGroups"]).ToList();
@@ -150,7 +150,7 @@ namespace VRM
                     sb.m_comment = S(bg["comment"]);
                     sb.m_stiffnessForce = F(bg["stiffiness"], 1);
                     sb.m_gravityPower = F(bg["gravityPower"]);
-                    sb.m_gravityDir = X(V3(bg["gravityDir"], new Vector3(0, -1, 0)));
+                    sb.m_gravityDir = Z(V3(bg["gravityDir"], new Vector3(0, -1, 0)));
                     sb.m_dragForce = F(bg["dragForce"], 0.4f);
                     sb.m_hitRadius = F(bg["hitRadius"], 0.02f);
                     sb.RootBones = A(bg["bones"]).Select(n => nodes[I(n)]).ToList();
@@ -204,7 +204,7 @@ namespace VRM
         Vector3[] Vec3s(JsonNode ai)
         {
             var d = Acc(I(ai), out int c);
-            return Enumerable.Range(0, d.Length / c).Select(i => new Vector3(0f - (float)d[i * c], (float)d[i * c + 1], (float)d[i * c + 2])).ToArray();
+            return Enumerable.Range(0, d.Length / c).Select(i => Z(new Vector3((float)d[i * c], (float)d[i * c + 1], (float)d[i * c + 2]))).ToArray();
         }
 
         (Mesh, Material[]) LoadMesh(JsonNode m, List<Material> mats)
@@ -257,7 +257,7 @@ namespace VRM
         {
             bool mtoon = p != null && S(p["shader"]).Equals("VRM/MToon", StringComparison.OrdinalIgnoreCase);
             var mat = new Material(Shader.Find(mtoon ? "VRM/MToon" : "Standard")) { name = S(m["name"]) };
-            if (p == null)
+            if (p == null || S(p["shader"]) == "VRM_USE_GLTFSHADER")
             {
                 var pbr = m["pbrMetallicRoughness"];
                 if (pbr?["baseColorFactor"] is JsonArray c) mat.SetColor("_Color", Col(c));

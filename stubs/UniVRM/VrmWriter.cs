@@ -14,12 +14,14 @@ namespace VRM
     public static class VRMExporter
     {
         public static ExportingGltfData Export(GltfExportSettings settings, GameObject root, RuntimeTextureSerializer textureSerializer)
-            => new VrmWriter { z = settings?.InverseAxis == Axes.Z }.Write(root);
+        {
+            if (settings.InverseAxis != Axes.Z) throw new Exception("VRM specification requires InverseAxis settings as Z");
+            return new VrmWriter().Write(root);
+        }
     }
 
     class VrmWriter
     {
-        public bool z;
         readonly MemoryStream bin = new();
         readonly JsonArray views = new(), accs = new(), meshes = new(), mats = new(), mprops = new(), images = new(), textures = new();
         readonly List<Transform> all = new();
@@ -28,7 +30,7 @@ namespace VRM
         readonly Dictionary<Material, int> mti = new(ReferenceEqualityComparer.Instance);
         readonly Dictionary<Texture, int> ti = new(ReferenceEqualityComparer.Instance);
 
-        Vector3 V(Vector3 v) => z ? new Vector3(v.x, v.y, 0f - v.z) : new Vector3(0f - v.x, v.y, v.z);
+        static Vector3 V(Vector3 v) => new Vector3(v.x, v.y, 0f - v.z);
         static JsonArray Arr(params float[] f) => new JsonArray(f.Select(x => (JsonNode)x).ToArray());
         static JsonArray Ints(IEnumerable<int> f) => new JsonArray(f.Select(x => (JsonNode)x).ToArray());
         static JsonObject Xyz(Vector3 v) => new() { ["x"] = v.x, ["y"] = v.y, ["z"] = v.z };
@@ -81,7 +83,7 @@ namespace VRM
                 {
                     ["name"] = t.name,
                     ["translation"] = Arr(p.x, p.y, p.z),
-                    ["rotation"] = z ? Arr(0f - q.x, 0f - q.y, q.z, q.w) : Arr(q.x, 0f - q.y, 0f - q.z, q.w),
+                    ["rotation"] = Arr(0f - q.x, 0f - q.y, q.z, q.w),
                     ["scale"] = Arr(s.x, s.y, s.z),
                 };
                 if (t.childCount > 0) n["children"] = Ints(Enumerable.Range(0, t.childCount).Select(c => ni[t.GetChild(c)]));
@@ -198,7 +200,7 @@ namespace VRM
         int Mat(Material mat)
         {
             if (mti.TryGetValue(mat, out int have)) return have;
-            var c = mat.HasProperty("_Color") ? mat.GetColor("_Color") : Color.white;
+            var c = mat.GetColor("_Color");
             var pbr = new JsonObject { ["baseColorFactor"] = Arr(c.r, c.g, c.b, c.a), ["metallicFactor"] = 0, ["roughnessFactor"] = 1 };
             var fp = new JsonObject(); var vp = new JsonObject(); var tp = new JsonObject(); var km = new JsonObject();
             foreach (var k in mat.GetFloatPropertyNames()) fp[k] = mat.GetFloat(k);
