@@ -26,10 +26,20 @@ namespace UnityEngine
     public class Shader : Object
     {
         internal static readonly Dictionary<string, Shader> cache = new();
+        // The shaders the player holds, with the defaults of the properties the scripts read.
+        static readonly Dictionary<string, (Dictionary<string, float>, Dictionary<string, Color>)> known = new()
+        {
+            ["Standard"] = (new() { ["_Mode"] = 0, ["_Metallic"] = 0, ["_Glossiness"] = 0.5f },
+                new() { ["_Color"] = Color.white, ["_EmissionColor"] = Color.black }),
+            ["VRM/MToon"] = (new() { ["_BlendMode"] = 0, ["_CullMode"] = 2, ["_ShadeToony"] = 0.9f, ["_RimFresnelPower"] = 1 },
+                new() { ["_Color"] = Color.white, ["_ShadeColor"] = new Color(0.97f, 0.81f, 0.86f), ["_RimColor"] = Color.black, ["_EmissionColor"] = Color.black }),
+        };
+        internal Dictionary<string, float> floats;
+        internal Dictionary<string, Color> colors;
         public static Shader Find(string name)
         {
-            if (name == null) return null;
-            if (!cache.TryGetValue(name, out var s)) cache[name] = s = new Shader { name = name };
+            if (name == null || !known.TryGetValue(name, out var d)) return null;
+            if (!cache.TryGetValue(name, out var s)) cache[name] = s = new Shader { name = name, floats = d.Item1, colors = d.Item2 };
             return s;
         }
     }
@@ -50,12 +60,11 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
+        public float GetFloat(string name) => floats.TryGetValue(name, out var v) || shader != null && shader.floats.TryGetValue(name, out v) ? v : 0;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out var v) ? v : default;
+        public Color GetColor(string name) => colors.TryGetValue(name, out var v) || shader != null && shader.colors.TryGetValue(name, out v) ? v : default;
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var v) ? v : null;
-        public bool HasProperty(string name) => floats.ContainsKey(name) || colors.ContainsKey(name) || textures.ContainsKey(name);
         public void EnableKeyword(string k) { if (!keywords.Contains(k)) keywords.Add(k); }
         public bool IsKeywordEnabled(string k) => keywords.Contains(k);
         public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = (value ?? Array.Empty<string>()).Distinct().ToList(); }
