@@ -7,11 +7,7 @@ namespace DG.Tweening.Plugins.Options { public struct VectorOptions { } }
 
 namespace DG.Tweening.Core
 {
-    public class TweenerCore<T1, T2, TPlugOptions>
-    {
-        public T2 endValue;
-        public TweenerCore(T2 end) { endValue = end; }
-    }
+    public class TweenerCore<T1, T2, TPlugOptions> { }
 }
 
 namespace DG.Tweening
@@ -21,7 +17,7 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this Transform target, Vector3 endValue, float duration)
         {
             target.localScale = endValue;
-            return new TweenerCore<Vector3, Vector3, VectorOptions>(endValue);
+            return new TweenerCore<Vector3, Vector3, VectorOptions>();
         }
     }
 
@@ -31,7 +27,7 @@ namespace DG.Tweening
         {
             if (snapping) endValue = new Vector2(Mathf.Round(endValue.x), Mathf.Round(endValue.y));
             target.anchoredPosition = endValue;
-            return new TweenerCore<Vector2, Vector2, VectorOptions>(endValue);
+            return new TweenerCore<Vector2, Vector2, VectorOptions>();
         }
     }
 }

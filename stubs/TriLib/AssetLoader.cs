@@ -24,7 +24,6 @@ namespace TriLibCore
         readonly Exception inner;
         public ContextualizedError(Exception inner) { this.inner = inner; }
         public Exception GetInnerException() => inner;
-        public override string ToString() => inner.Message;
     }
 
     public static class AssetLoader
@@ -85,7 +84,7 @@ namespace TriLibCore
 
 namespace TriLibCore.General
 {
-    public enum AnimationType { None, Legacy, Generic, Humanoid }
+    public enum AnimationType { Legacy }
 }
 
 namespace TriLibCore.Utils

@@ -20,8 +20,6 @@ namespace UnityEngine
         {
             internal readonly Queue<(SendOrPostCallback, object)> queue = new();
             public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); }
-            public override void Send(SendOrPostCallback d, object state) => d(state);
-            public override SynchronizationContext CreateCopy() => this;
             internal void Drain()
             {
                 int n; lock (queue) n = queue.Count;

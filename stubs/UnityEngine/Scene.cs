@@ -48,7 +48,7 @@ namespace UnityEngine
     public class Collider : Component { }
     public class BoxCollider : Collider { }
 
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+    public enum WrapMode { Default = 0 }
     public class AnimationClip : Object { public float length { get; set; } }
     public class Animation : Behaviour
     {
@@ -79,7 +79,7 @@ namespace UnityEngine
         public void SetBoneTransform(HumanBodyBones bone, Transform t) => m_Bones[(int)bone] = t;
     }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
     public class Camera : Behaviour
     {
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;

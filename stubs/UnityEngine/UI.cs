@@ -71,16 +71,9 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [SerializeField] string m_Text = "";
-        public UnityEvent<string> onEndEdit = new(), onValueChanged = new();
-        public string text { get => m_Text; set => Set(value, true); }
-        public void SetTextWithoutNotify(string input) => Set(input, false);
-        void Set(string v, bool notify)
-        {
-            v ??= "";
-            if (m_Text == v) return;
-            m_Text = v;
-            if (notify) onValueChanged.Invoke(v);
-        }
+        public UnityEvent<string> onEndEdit = new();
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
+        public void SetTextWithoutNotify(string input) => text = input;
     }
 
     public class Dropdown : Selectable
