@@ -36,7 +36,7 @@ static class Models
         smr.sharedMaterials = new[] { mat };
     }
 
-    // Avatar "Tiny": Hips/Spine/Head and LeftHand bones, a "Face" with blend shapes A and Blink
+    // Avatar "Tiny": Hips/Spine/Head bones, a "Face" with blend shapes A and Blink
     // (top at y 1.6, so 160 cm) in MToon, a "Body" without blend shapes in Standard.
     public static string Vrm(string dir, int texSize = 8)
     {
@@ -44,12 +44,10 @@ static class Models
         var hips = Node("Hips", root.transform, new Vector3(0, 1, 0));
         var spine = Node("Spine", hips.transform, new Vector3(0, 0.2f, 0));
         var head = Node("Head", spine.transform, new Vector3(0, 0.3f, 0));
-        var hand = Node("LeftHand", spine.transform, new Vector3(0.5f, 0, 0));
         var anim = root.AddComponent<Animator>();
         anim.SetBoneTransform(HumanBodyBones.Hips, hips.transform);
         anim.SetBoneTransform(HumanBodyBones.Spine, spine.transform);
         anim.SetBoneTransform(HumanBodyBones.Head, head.transform);
-        anim.SetBoneTransform(HumanBodyBones.LeftHand, hand.transform);
         var meta = ScriptableObject.CreateInstance<VRMMetaObject>();
         meta.Title = "Tiny"; meta.Version = "1.0"; meta.Author = "Tester";
         meta.LicenseType = LicenseType.CC_BY; meta.AllowedUser = AllowedUser.Everyone;
