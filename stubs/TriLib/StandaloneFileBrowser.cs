@@ -6,9 +6,7 @@ namespace TriLibCore.SFB
 {
     public struct ExtensionFilter
     {
-        public string Name;
-        public string[] Extensions;
-        public ExtensionFilter(string name, params string[] extensions) { Name = name; Extensions = extensions; }
+        public ExtensionFilter(string name, params string[] extensions) { }
     }
 
     public class ItemWithStream
