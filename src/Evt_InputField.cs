@@ -287,7 +287,7 @@ public class Evt_InputField : MonoBehaviour
 
           GameObject.Find("bdopt_slid_coliradius").GetComponent<UnityEngine.UI.Slider>().SetValueWithoutNotify(col_radius);
 
-          float sample_scale = bdp.SelectedCollider.Radius / 0.5f;
+          float sample_scale = col_radius / 0.5f;
 
           if (bdp.SelectedSample != null)
           {

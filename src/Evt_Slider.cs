@@ -123,7 +123,7 @@ public class Evt_Slider : MonoBehaviour
         Evt_blendShapePanel bsp = parentPanel.GetComponent<Evt_blendShapePanel>();
         var changed = bsp.GetSelectedEffectiveObject();
 
-        if (this.gameObject.name == "bsp_slider")
+        if (this.gameObject.name == "bsp_slider" && changed != null)
         {
           bsp.BSFace.SetBlendShapeWeight(bsp.BSFace.sharedMesh.GetBlendShapeIndex(changed.ItemName), sld_main.value);
           GameObject.Find("bsp_opt_val").GetComponent<Text>().text = sld_main.value.ToString();

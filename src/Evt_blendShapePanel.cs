@@ -69,6 +69,7 @@ public class Evt_blendShapePanel : MonoBehaviour
         VRMBlendShapeProxy targetProxyIns = vrm.GetComponent<VRMBlendShapeProxy>();
 
         //full list 
+        BSFace = null;
         var comSKs = vrm.GetComponentsInChildren<SkinnedMeshRenderer>();
         foreach (var sk in comSKs)
         {
@@ -79,6 +80,7 @@ public class Evt_blendShapePanel : MonoBehaviour
             }
 
         }
+        if (BSFace == null) return;
 
         for (int i = 0; i < BSFace.sharedMesh.blendShapeCount; i++)
         {

@@ -403,7 +403,7 @@ namespace RalleLin
 
             LoadingObjectFilePath = filepath;
             AssetLoaderOptions assetLoaderOptions = Instantiate((AssetLoaderOptions)Resources.Load(loadtarget));
-            FileStream fs = File.OpenRead(filepath);
+            using FileStream fs = File.OpenRead(filepath);
             string fileExtension = filepath.GetFileExtension(false);
             AssetLoaderContext assetLoaderContext = null;
 
