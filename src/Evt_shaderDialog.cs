@@ -57,7 +57,7 @@ public class Evt_shaderDialog : MonoBehaviour
 
     public void OK_onclick()
     {
-        if(parentPanel.TargetSaveData != null){
+        if(parentPanel.TargetSaveData != null && GetSelectedEffectiveObject() != null){
             SaveProjectData();
             Info_ListView tmpilv = SelectedListItem.GetComponent<Info_ListView>();
             if(parentPanel.TargetSaveData.Shaders.Find(match => {

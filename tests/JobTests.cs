@@ -112,6 +112,9 @@ public class JobTests : App
     public void ShaderDialog_EditsStandardAndMToonProperties()
     {
         var part = OpenPart();
+        Do("click pt_btn_shader", "click optmain_btn_ok");
+        Assert.Equal(150f, Obj("ShaderDialog").GetComponent<RectTransform>().anchoredPosition.x);
+        Assert.Empty(Vmm.LoadedProject.Objects[0].Shaders);
         Do("click pt_btn_shader", "click lstitem_Hat");
         var mat = Handle(part).objectInfo.materials[0].material;
         Assert.Equal("255", Do("print optmain_inp_maintex_col_r"));
