@@ -251,7 +251,13 @@ public class Evt_boneDialog : MonoBehaviour
             else
             {
                 var spboneddown = GameObject.Find("bdopt_sel_springbonelist").GetComponent<Dropdown>();
+                spboneddown.options.Clear();
                 SpringBoneList.Clear();
+
+                Dropdown.OptionData ddw = new Dropdown.OptionData();
+                ddw.text = "---";
+                spboneddown.options.Add(ddw);
+                SpringBoneList.Add(null);
                 for (int ii = 0; ii < ObjectInformation.hierarchy.Count; ii++)
                 {
                     Hierarchy3DObject hier = ObjectInformation.hierarchy[ii];
@@ -453,6 +459,7 @@ public class Evt_boneDialog : MonoBehaviour
 
             // VRMデータ選択状態更新
             GameObject.Find("bdopt_sel_springbonelist").GetComponent<Dropdown>().SetValueWithoutNotify(dstInc);
+            dd3.oldvalue = dstInc;
 
             dd3.IsFire = true;
         }
@@ -492,10 +499,13 @@ public class Evt_boneDialog : MonoBehaviour
             VRMSpringBoneColliderGroup v_coli = SelectedBoneTransform.GetComponent<VRMSpringBoneColliderGroup>();
 
             var colisel = GameObject.Find("bdopt_sel_colliselect").GetComponent<Dropdown>();
-            Dropdown.OptionData ddw = new Dropdown.OptionData();
-            ddw.text = SelectedBoneTransform.gameObject.name;
-            colisel.options.Add(ddw);
-            HasColliderGroups.Add(SelectedBoneTransform);
+            if (v_sp.ColliderGroups == null || !v_sp.ColliderGroups.Any(cg => cg.gameObject.name == v_coli.gameObject.name))
+            {
+                Dropdown.OptionData ddw = new Dropdown.OptionData();
+                ddw.text = SelectedBoneTransform.gameObject.name;
+                colisel.options.Add(ddw);
+                HasColliderGroups.Add(SelectedBoneTransform);
+            }
 
             if (v_sp.ColliderGroups == null)
             {

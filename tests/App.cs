@@ -44,9 +44,9 @@ public abstract class App : IDisposable
     }
 
     // Loads hat.obj and selects it in the parts list; returns the part.
-    protected GameObject OpenPart()
+    protected GameObject OpenPart(string extra = "")
     {
-        Do($"call MainBase OpenObjectFromStream {Models.ObjPart(Dir)}", "click lstitem_hat.obj");
+        Do($"call MainBase OpenObjectFromStream {Models.ObjPart(Dir, extra)}", "click lstitem_hat.obj");
         return Obj("hat.obj");
     }
 

@@ -174,7 +174,7 @@ public class JobTests : App
     public void BoneDialog_SpringBoneRootBoneAndColliders()
     {
         OpenVrm();
-        OpenPart();
+        OpenPart("o Band\nv 0 0 2\nv 1 0 2\nv 0 1 2\nf 7 8 9\n");
         Do("click pt_btn_bone", "click lstitem_Hat", "toggle bdopt_chk_enablebone on");
         var hat = Obj("Hat");
         var spring = hat.GetComponent<VRMSpringBone>();
@@ -190,12 +190,18 @@ public class JobTests : App
         Assert.Equal(new[] { brim }, spring.RootBones);
         Do("select bdopt_sel_springbonelist 0");
         Assert.Empty(spring.RootBones);
+        // Reopened, a root bone leaves its spring bone for the one picked next.
+        Do("click lstitem_Band", "toggle bdopt_chk_enablebone on", "click lstitem_Brim", "toggle bdopt_chk_addrootbone on",
+           "select bdopt_sel_springbonelist 1", "click lstitem_Hat", "click lstitem_Brim", "select bdopt_sel_springbonelist 2");
+        Assert.Empty(spring.RootBones);
+        Assert.Equal(new[] { brim }, Obj("Band").GetComponent<VRMSpringBone>().RootBones);
 
         var head = Bone(Vmm.LoadedVRM, HumanBodyBones.Head);
-        Do("click lstitem_Hat", "select bdopt_sel_collidest 11", "click bdopt_btn_collideradd",
+        Do("click lstitem_Hat", "select bdopt_sel_collidest 11", "click bdopt_btn_collideradd", "click bdopt_btn_collideradd",
            "slide bdopt_slid_coliradius 0.3", "type bdopt_inp_colioffset_x 0.1");
         var group = head.GetComponent<VRMSpringBoneColliderGroup>();
         Assert.Equal(new[] { group }, spring.ColliderGroups);
+        Assert.Equal(2, Get<Dropdown>("bdopt_sel_colliselect").options.Count);
         var collider = Assert.Single(group.Colliders);
         Assert.Equal(0.3f, collider.Radius);
         Assert.Equal(0.1f, collider.Offset.x);

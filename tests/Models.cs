@@ -72,10 +72,10 @@ static class Models
     const string Obj = "mtllib hat.mtl\no Hat\nv 0 0 0\nv 1 0 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 0 1\nusemtl HatMat\nf 1/1 2/2 3/3\no Brim\nv 0 0 1\nv 1 0 1\nv 0 1 1\nusemtl BrimMat\nf 4 5 6\n";
     const string Mtl = "newmtl HatMat\nKd 1 0 0\nmap_Kd hat.png\nnewmtl BrimMat\nKd 0 0 1\n";
 
-    // hat.obj with groups Hat (red, textured) and Brim (blue); returns the .obj path.
-    public static string ObjPart(string dir)
+    // hat.obj with groups Hat (red, textured) and Brim (blue), then any extra lines; returns the .obj path.
+    public static string ObjPart(string dir, string extra = "")
     {
-        File.WriteAllText(Path.Combine(dir, "hat.obj"), Obj);
+        File.WriteAllText(Path.Combine(dir, "hat.obj"), Obj + extra);
         File.WriteAllText(Path.Combine(dir, "hat.mtl"), Mtl);
         File.WriteAllBytes(Path.Combine(dir, "hat.png"), Texture(4).EncodeToPNG());
         return Path.Combine(dir, "hat.obj");
