@@ -36,9 +36,9 @@ public abstract class App : IDisposable
     protected static GameObject Obj(string name) => Scene.Find(name);
     protected static T Get<T>(string name) => Obj(name).GetComponent<T>();
 
-    protected string OpenVrm(int texSize = 8)
+    protected string OpenVrm(int texSize = 8, bool faceOnly = false)
     {
-        string path = Models.Vrm(Dir, texSize);
+        string path = Models.Vrm(Dir, texSize, faceOnly);
         Do($"call MainBase OpenVRM {path}");
         return path;
     }

@@ -38,7 +38,8 @@ static class Models
 
     // Avatar "Tiny": Hips/Spine/Head bones, a "Face" with blend shapes A and Blink
     // (top at y 1.6, so 160 cm) in MToon, a "Body" without blend shapes in Standard.
-    public static string Vrm(string dir, int texSize = 8)
+    // faceOnly: no Body, and the Face has no main texture.
+    public static string Vrm(string dir, int texSize = 8, bool faceOnly = false)
     {
         var root = new GameObject("Tiny");
         var hips = Node("Hips", root.transform, new Vector3(0, 1, 0));
@@ -55,13 +56,13 @@ static class Models
         root.AddComponent<VRMMeta>().Meta = meta;
 
         var toon = new Material(Shader.Find("VRM/MToon")) { name = "FaceMat" };
-        toon.SetTexture("_MainTex", Texture(texSize));
+        if (!faceOnly) toon.SetTexture("_MainTex", Texture(texSize));
         toon.SetTexture("_ShadeTexture", Texture(texSize));
         toon.SetColor("_Color", Color.white);
         var std = new Material(Shader.Find("Standard")) { name = "BodyMat" };
         std.SetTexture("_MainTex", Texture(texSize));
         Skin(Node("Face", root.transform, Vector3.zero), toon, 1.6f, "A", "Blink");
-        Skin(Node("Body", root.transform, Vector3.zero), std, 1.4f);
+        if (!faceOnly) Skin(Node("Body", root.transform, Vector3.zero), std, 1.4f);
 
         string path = Path.Combine(dir, "tiny.vrm");
         File.WriteAllBytes(path, VRMExporter.Export(new UniGLTF.GltfExportSettings(), root, new VRMShaders.RuntimeTextureSerializer()).ToGlbBytes());

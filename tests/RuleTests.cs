@@ -46,6 +46,27 @@ public class RuleTests : App
     }
 
     [Fact]
+    public void Hierarchy_HoldsLeavesAtEveryDepth()
+    {
+        var a = new GameObject("A");
+        var b = new GameObject("B");
+        b.transform.SetParent(a.transform);
+        new GameObject("C").transform.SetParent(b.transform);
+        var list = new System.Collections.Generic.List<RalleLin.Hierarchy3DObject>();
+        Vmm.FuncBody_EnumerateBone(a, list);
+        Assert.Equal(new[] { "B", "C" }, list.ConvertAll(h => h.target.name));
+    }
+
+    [Fact]
+    public void ExportVrm_ResizeOn_NoBodyMeshOrMainTexture_StillWritesTheFile()
+    {
+        OpenVrm(faceOnly: true);
+        string file = Path.Combine(Dir, "out.vrm");
+        Do("toggle optp_tgl_resizetex on", $"call MainBase SaveVRM {file}");
+        Assert.True(File.Exists(file));
+    }
+
+    [Fact]
     public void Errors_MissingVrmOrEmptyProjectPath_LoadNothingAndTheAppGoesOn()
     {
         Do($"call MainBase OpenVRM {Path.Combine(Dir, "none.vrm")}");

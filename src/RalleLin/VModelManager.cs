@@ -677,10 +677,7 @@ namespace RalleLin
             for (int i = 0; i < numChild; i++)
             {
                 GameObject childtarget = target.transform.GetChild(i).gameObject;
-                if (childtarget.transform.childCount > 0)
-                {
-                    childtarget = FuncChild_EnumerateBone(childtarget, target, saveto);
-                }
+                childtarget = FuncChild_EnumerateBone(childtarget, target, saveto);
             }
             return target;
         }
@@ -914,11 +911,12 @@ namespace RalleLin
             int MaximumSize = optarea.GetTextureSize();
 
             bool isResized = false;
+            if (target == null) return isResized;
             SkinnedMeshRenderer smr_face = target.GetComponent<SkinnedMeshRenderer>();
             Debug.Log(smr_face.sharedMaterials[0].mainTexture);
             for (int i = 0; i < smr_face.sharedMaterials.Length; i++)
             {
-                if (smr_face.sharedMaterials[i].mainTexture.width > MaximumSize || smr_face.sharedMaterials[i].mainTexture.height > MaximumSize)
+                if (smr_face.sharedMaterials[i].mainTexture != null && (smr_face.sharedMaterials[i].mainTexture.width > MaximumSize || smr_face.sharedMaterials[i].mainTexture.height > MaximumSize))
                 {
                     Texture mt = new Texture2D(smr_face.sharedMaterials[i].mainTexture.width / 2, smr_face.sharedMaterials[i].mainTexture.height / 2);
                     Graphics.ConvertTexture(smr_face.sharedMaterials[i].mainTexture, mt);
