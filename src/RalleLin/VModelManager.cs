@@ -390,7 +390,6 @@ namespace RalleLin
             if (assetLoaderContext != null)
             {
                 assetLoaderContext.RootGameObject.SetActive(false);
-                // step
                 StartCoroutine(OnMaterialsLoadObject(assetLoaderContext));
             }
 
@@ -420,7 +419,6 @@ namespace RalleLin
             if (assetLoaderContext != null)
             {
                 assetLoaderContext.RootGameObject.SetActive(false);
-                // step
                 StartCoroutine(OnMaterialsLoadObject(assetLoaderContext, savedata));
             }
         }
@@ -444,7 +442,7 @@ namespace RalleLin
             StartCoroutine(OnMaterialsLoadObject(assetLoaderContext, savedata));
         }
 
-        // Materials Load (Step 3)
+        // Materials Load
         public IEnumerator OnMaterialsLoadObject(AssetLoaderContext assetLoaderContext, VModelEquipment savedata = null)
         {
             var go = assetLoaderContext.RootGameObject;
