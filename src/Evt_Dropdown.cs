@@ -158,19 +158,19 @@ public class Evt_Dropdown : MonoBehaviour
                 {
                     // The option index is written as the mode value, so option order must follow
                     // the shader's numbering.
-                    oomi.material.SetFloat("_Mode", (float)dropdown.value);
+                    oomi.material.SetFloat("_Mode", dropdown.value);
                 }
                 else if(this.gameObject.name == "optmain_sel_render_mtoon")
                 {
-                    oomi.material.SetFloat("_BlendMode", (float)dropdown.value);
+                    oomi.material.SetFloat("_BlendMode", dropdown.value);
                     var cul = GameObject.Find("optmain_sel_cullmode").GetComponent<Dropdown>();
                     // Reapplies the cull dropdown's current value, which must be active for Find
                     // to locate it.
-                    oomi.material.SetFloat("_CullMode", (float)cul.value);
+                    oomi.material.SetFloat("_CullMode", cul.value);
                 }
                 else if (this.gameObject.name == "optmain_sel_cullmode")
                 {
-                    oomi.material.SetFloat("_CullMode", (float)dropdown.value);
+                    oomi.material.SetFloat("_CullMode", dropdown.value);
                 }
             }
             // ボーンダイアログ： DummyIKと密接な関係にあるために、このような実装の仕方となっている。
