@@ -181,8 +181,6 @@ public class Evt_Dropdown : MonoBehaviour
 
                 if (this.gameObject.name == "bdopt_sel_collidest")
                 {
-                    var divone = GameObject.Find("bdopt_sel_collidest").GetComponent<Dropdown>();
-
                     // 0: Select None
                     if (dropdown.value == 0)
                     {

@@ -141,7 +141,7 @@ public class Evt_InputField : MonoBehaviour
           mat_info.material.SetColor("_EmissionColor", changed);
           mat_info.material.EnableKeyword("_EMISSION");
 
-          GameObject.Find("optmain_col_emission").GetComponent<Image>().color = changed;
+          col_emi.color = changed;
 
           return;
         }

@@ -77,7 +77,6 @@ public class Evt_Toggle : MonoBehaviour
           else
           {
             bz = changed.AddComponent<VRM.VRMSpringBone>();
-            SkinnedMeshRenderer colBase = changed.GetComponent<SkinnedMeshRenderer>();
 
             bdp.GenerateDesitinationVRMSpringBoneList();
             bz.enabled = tgl_main.isOn;

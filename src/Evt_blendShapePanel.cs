@@ -66,8 +66,6 @@ public class Evt_blendShapePanel : MonoBehaviour
 
     public void GenerateBlendShapeList(GameObject vrm)
     {
-        VRMBlendShapeProxy targetProxyIns = vrm.GetComponent<VRMBlendShapeProxy>();
-
         //full list 
         BSFace = null;
         var comSKs = vrm.GetComponentsInChildren<SkinnedMeshRenderer>();
@@ -200,7 +198,6 @@ public class Evt_blendShapePanel : MonoBehaviour
 
         if (SelectedListItem != null)
         {
-            var info4obj = SelectedListItem.GetComponent<Info_ListView>();
             SelectedListItem.GetComponent<Image>().enabled = false;
             SelectedListItem.transform.Find("Text").GetComponent<Text>().color = Color.white;
         }
@@ -241,10 +238,6 @@ public class Evt_blendShapePanel : MonoBehaviour
 
     public void SetupInputComponent()
     {
-        var selectInfo4Obj = SelectedListItem.GetComponent<Info_ListView>();
-        var vrmBData = selectInfo4Obj.RelatedObject;
-
-
     }
 
 }

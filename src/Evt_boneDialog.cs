@@ -550,7 +550,6 @@ public class Evt_boneDialog : MonoBehaviour
         Dropdown.OptionData ddw = ddcollider.options[ddcollider.value];
         System.Action ac = () =>
         {
-            var vmm = GameObject.Find("MainBase").GetComponent<VModelManager>();
             var thisBoneObj = GetSelectedEffectiveObject();
             VRMSpringBone v_sp = null;
             if (SelectedHasBoneTransform != null && thisBoneObj.TryGetComponent(out v_sp))

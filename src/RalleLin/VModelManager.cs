@@ -397,11 +397,10 @@ namespace RalleLin
 
         public void OpenObjectFromStream(string filepath, VModelEquipment savedata = null)
         {
-            string loadtarget = "New Asset Loader Options";
             if (filepath == "") { return; } // none
 
             LoadingObjectFilePath = filepath;
-            AssetLoaderOptions assetLoaderOptions = Instantiate((AssetLoaderOptions)Resources.Load(loadtarget));
+            AssetLoaderOptions assetLoaderOptions = Instantiate((AssetLoaderOptions)Resources.Load("New Asset Loader Options"));
             using FileStream fs = File.OpenRead(filepath);
             string fileExtension = filepath.GetFileExtension(false);
             AssetLoaderContext assetLoaderContext = null;
