@@ -35,11 +35,11 @@ public class Evt_blendShapePanel : MonoBehaviour
 
         if (isShow == true)
         {
-            rTrfm.transform.DOScale(new Vector3(1f, 1f, 1f), 0.2f);
+            rTrfm.transform.DOScale(Vector3.one, 0.2f);
         }
         else
         {
-            rTrfm.transform.DOScale(new Vector3(0f, 0f, 0f), 0.2f);
+            rTrfm.transform.DOScale(Vector3.zero, 0.2f);
         }
     }
 

@@ -152,7 +152,7 @@ public class Evt_partsPanel : MonoBehaviour
         ddw.text = "---";
         ddcollider.options.Add(ddw);
         BoneDialog.ColliderGroupBones.Add(null);
-        for (HumanBodyBones hb = 0; hb < HumanBodyBones.LastBone; hb++)
+        for (HumanBodyBones hb = HumanBodyBones.Hips; hb < HumanBodyBones.LastBone; hb++)
         {
             Dropdown.OptionData dpw = new Dropdown.OptionData();
             dpw.text = hb.ToString();

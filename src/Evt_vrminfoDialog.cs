@@ -62,13 +62,13 @@ public class Evt_vrminfoDialog : MonoBehaviour
         
         if (isShow)
         {
-            componentOfPanelBack.transform.DOScale(new Vector3(1.0f, 1.0f, 1.0f), 0.2f);
-            PanelDialog.GetComponent<RectTransform>().transform.DOScale(new Vector3(1.0f, 1.0f, 1.0f), 0.2f);
+            componentOfPanelBack.transform.DOScale(Vector3.one, 0.2f);
+            PanelDialog.GetComponent<RectTransform>().transform.DOScale(Vector3.one, 0.2f);
         }
         else
         {
-            componentOfPanelBack.transform.DOScale(new Vector3(0.0f, 0.0f, 0.0f), 0.2f);
-            PanelDialog.GetComponent<RectTransform>().transform.DOScale(new Vector3(0.0f, 0.0f, 0.0f), 0.2f);
+            componentOfPanelBack.transform.DOScale(Vector3.zero, 0.2f);
+            PanelDialog.GetComponent<RectTransform>().transform.DOScale(Vector3.zero, 0.2f);
         }           
     }
 

@@ -33,14 +33,14 @@ namespace RalleLin
     public class VModelBoneCollider
     {
         public float Radius = 0f;
-        public Vector3 Offset = new Vector3(0, 0, 0);
+        public Vector3 Offset = Vector3.zero;
     }
 
     [Serializable]
     public class VModelSpringBone : IDisposable
     {
         public string RendererName = "";
-        public Vector3 GravityDir = new Vector3(0, 0, 0);
+        public Vector3 GravityDir = Vector3.zero;
         public float Stiffness = 0;
         public float Gravity = 0;
         public float DragForce = 0;
@@ -60,12 +60,12 @@ namespace RalleLin
         public string Path = "";
         public string Name = "";
         public string OpenVersion = "";
-        public Vector3 Position = new Vector3(0, 0, 0);
-        public Vector3 Rotation = new Vector3(0, 0, 0);
+        public Vector3 Position = Vector3.zero;
+        public Vector3 Rotation = Vector3.zero;
         /// <summary>
         /// Scale starts at one on each axis so an object with no saved scale keeps its own size.
         /// </summary>
-        public Vector3 Scale = new Vector3(1, 1, 1);
+        public Vector3 Scale = Vector3.one;
         public int TargetHumanBodyBone = 0;
         public List<VModelShader> Shaders = new List<VModelShader>();
         public List<VModelSpringBone> SpringBones = new List<VModelSpringBone>();

@@ -894,7 +894,7 @@ namespace RalleLin
                 ResizeMaterialTexture(TargetFace);
             }
 
-            LoadedVRM.transform.rotation = Quaternion.Euler(0, 0, 0);
+            LoadedVRM.transform.rotation = Quaternion.identity;
             var bytes = ExportCustom(LoadedVRM, true);
 
             yield return null;
