@@ -64,21 +64,21 @@ public class Evt_InputField : MonoBehaviour
         }
         else if (this.gameObject.name == "pt_vrm_rotx" || this.gameObject.name == "pt_vrm_roty" || this.gameObject.name == "pt_vrm_rotz")
         {
-          float pos_x = (float.TryParse(GameObject.Find("pt_vrm_rotx").GetComponent<InputField>().text, out pos_x)) ? pos_x : 0;
-          float pos_y = (float.TryParse(GameObject.Find("pt_vrm_roty").GetComponent<InputField>().text, out pos_y)) ? pos_y : 0;
-          float pos_z = (float.TryParse(GameObject.Find("pt_vrm_rotz").GetComponent<InputField>().text, out pos_z)) ? pos_z : 0;
+          float rot_x = (float.TryParse(GameObject.Find("pt_vrm_rotx").GetComponent<InputField>().text, out rot_x)) ? rot_x : 0;
+          float rot_y = (float.TryParse(GameObject.Find("pt_vrm_roty").GetComponent<InputField>().text, out rot_y)) ? rot_y : 0;
+          float rot_z = (float.TryParse(GameObject.Find("pt_vrm_rotz").GetComponent<InputField>().text, out rot_z)) ? rot_z : 0;
 
-          vmod.LoadedVRM.transform.rotation = Quaternion.Euler(pos_x, pos_y, pos_z);
+          vmod.LoadedVRM.transform.rotation = Quaternion.Euler(rot_x, rot_y, rot_z);
 
           return;
         }
         else if (this.gameObject.name == "model_col_thumb_col_r" || this.gameObject.name == "model_col_thumb_col_g" || this.gameObject.name == "model_col_thumb_col_b")
         {
-          float pl_x = (float.TryParse(GameObject.Find("model_col_thumb_col_r").GetComponent<InputField>().text, out pl_x)) ? pl_x : 0;
-          float pl_y = (float.TryParse(GameObject.Find("model_col_thumb_col_g").GetComponent<InputField>().text, out pl_y)) ? pl_y : 0;
-          float pl_z = (float.TryParse(GameObject.Find("model_col_thumb_col_b").GetComponent<InputField>().text, out pl_z)) ? pl_z : 0;
+          float col_r = (float.TryParse(GameObject.Find("model_col_thumb_col_r").GetComponent<InputField>().text, out col_r)) ? col_r : 0;
+          float col_g = (float.TryParse(GameObject.Find("model_col_thumb_col_g").GetComponent<InputField>().text, out col_g)) ? col_g : 0;
+          float col_b = (float.TryParse(GameObject.Find("model_col_thumb_col_b").GetComponent<InputField>().text, out col_b)) ? col_b : 0;
 
-          Color changed = new Color(pl_x / 255f, pl_y / 255f, pl_z / 255f);
+          Color changed = new Color(col_r / 255f, col_g / 255f, col_b / 255f);
 
           mod_pnl.SetThumbnailColor(changed);
 
@@ -105,21 +105,21 @@ public class Evt_InputField : MonoBehaviour
         }
         else if (this.gameObject.name == "pt_obj_rotx" || this.gameObject.name == "pt_obj_roty" || this.gameObject.name == "pt_obj_rotz")
         {
-          float pos_x = (float.TryParse(GameObject.Find("pt_obj_rotx").GetComponent<InputField>().text, out pos_x)) ? pos_x : 0;
-          float pos_y = (float.TryParse(GameObject.Find("pt_obj_roty").GetComponent<InputField>().text, out pos_y)) ? pos_y : 0;
-          float pos_z = (float.TryParse(GameObject.Find("pt_obj_rotz").GetComponent<InputField>().text, out pos_z)) ? pos_z : 0;
+          float rot_x = (float.TryParse(GameObject.Find("pt_obj_rotx").GetComponent<InputField>().text, out rot_x)) ? rot_x : 0;
+          float rot_y = (float.TryParse(GameObject.Find("pt_obj_roty").GetComponent<InputField>().text, out rot_y)) ? rot_y : 0;
+          float rot_z = (float.TryParse(GameObject.Find("pt_obj_rotz").GetComponent<InputField>().text, out rot_z)) ? rot_z : 0;
 
-          dmy.transform.rotation = Quaternion.Euler(pos_x, pos_y, pos_z);
-          referred_object.transform.rotation = Quaternion.Euler(pos_x, pos_y, pos_z);
+          dmy.transform.rotation = Quaternion.Euler(rot_x, rot_y, rot_z);
+          referred_object.transform.rotation = Quaternion.Euler(rot_x, rot_y, rot_z);
           return;
         }
         else if (this.gameObject.name == "pt_obj_scax" || this.gameObject.name == "pt_obj_scay" || this.gameObject.name == "pt_obj_scaz")
         {
-          float pos_x = (float.TryParse(GameObject.Find("pt_obj_scax").GetComponent<InputField>().text, out pos_x)) ? pos_x : 0;
-          float pos_y = (float.TryParse(GameObject.Find("pt_obj_scay").GetComponent<InputField>().text, out pos_y)) ? pos_y : 0;
-          float pos_z = (float.TryParse(GameObject.Find("pt_obj_scaz").GetComponent<InputField>().text, out pos_z)) ? pos_z : 0;
+          float sca_x = (float.TryParse(GameObject.Find("pt_obj_scax").GetComponent<InputField>().text, out sca_x)) ? sca_x : 0;
+          float sca_y = (float.TryParse(GameObject.Find("pt_obj_scay").GetComponent<InputField>().text, out sca_y)) ? sca_y : 0;
+          float sca_z = (float.TryParse(GameObject.Find("pt_obj_scaz").GetComponent<InputField>().text, out sca_z)) ? sca_z : 0;
 
-          referred_object.transform.localScale = new Vector3(pos_x, pos_y, pos_z);
+          referred_object.transform.localScale = new Vector3(sca_x, sca_y, sca_z);
           return;
         }
       }
@@ -129,14 +129,14 @@ public class Evt_InputField : MonoBehaviour
 
         if (this.gameObject.name == "optmain_inp_emission_col_r" || this.gameObject.name == "optmain_inp_emission_col_g" || this.gameObject.name == "optmain_inp_emission_col_b" || this.gameObject.name == "optmain_inp_emission_col_a")
         {
-          float pl_x = (float.TryParse(GameObject.Find("optmain_inp_emission_col_r").GetComponent<InputField>().text, out pl_x)) ? pl_x : 0;
-          float pl_y = (float.TryParse(GameObject.Find("optmain_inp_emission_col_g").GetComponent<InputField>().text, out pl_y)) ? pl_y : 0;
-          float pl_z = (float.TryParse(GameObject.Find("optmain_inp_emission_col_b").GetComponent<InputField>().text, out pl_z)) ? pl_z : 0;
-          float pl_a = (float.TryParse(GameObject.Find("optmain_inp_emission_col_a").GetComponent<InputField>().text, out pl_a)) ? pl_a : 0;
+          float col_r = (float.TryParse(GameObject.Find("optmain_inp_emission_col_r").GetComponent<InputField>().text, out col_r)) ? col_r : 0;
+          float col_g = (float.TryParse(GameObject.Find("optmain_inp_emission_col_g").GetComponent<InputField>().text, out col_g)) ? col_g : 0;
+          float col_b = (float.TryParse(GameObject.Find("optmain_inp_emission_col_b").GetComponent<InputField>().text, out col_b)) ? col_b : 0;
+          float col_a = (float.TryParse(GameObject.Find("optmain_inp_emission_col_a").GetComponent<InputField>().text, out col_a)) ? col_a : 0;
 
           Image col_emi = GameObject.Find("optmain_col_emission").GetComponent<Image>();
 
-          Color changed = new Color(pl_x / 255f, pl_y / 255f, pl_z / 255f, pl_a / 255f);
+          Color changed = new Color(col_r / 255f, col_g / 255f, col_b / 255f, col_a / 255f);
 
           mat_info.material.SetColor("_EmissionColor", changed);
           mat_info.material.EnableKeyword("_EMISSION");
@@ -170,12 +170,12 @@ public class Evt_InputField : MonoBehaviour
         }
         else if (this.gameObject.name == "optmain_inp_rim_col_r" || this.gameObject.name == "optmain_inp_rim_col_g" || this.gameObject.name == "optmain_inp_rim_col_b" || this.gameObject.name == "optmain_inp_rim_col_a")
         {
-          float pl_x = (float.TryParse(GameObject.Find("optmain_inp_rim_col_r").GetComponent<InputField>().text, out pl_x)) ? pl_x : 0;
-          float pl_y = (float.TryParse(GameObject.Find("optmain_inp_rim_col_g").GetComponent<InputField>().text, out pl_y)) ? pl_y : 0;
-          float pl_z = (float.TryParse(GameObject.Find("optmain_inp_rim_col_b").GetComponent<InputField>().text, out pl_z)) ? pl_z : 0;
-          float pl_a = (float.TryParse(GameObject.Find("optmain_inp_rim_col_a").GetComponent<InputField>().text, out pl_a)) ? pl_a : 0;
+          float col_r = (float.TryParse(GameObject.Find("optmain_inp_rim_col_r").GetComponent<InputField>().text, out col_r)) ? col_r : 0;
+          float col_g = (float.TryParse(GameObject.Find("optmain_inp_rim_col_g").GetComponent<InputField>().text, out col_g)) ? col_g : 0;
+          float col_b = (float.TryParse(GameObject.Find("optmain_inp_rim_col_b").GetComponent<InputField>().text, out col_b)) ? col_b : 0;
+          float col_a = (float.TryParse(GameObject.Find("optmain_inp_rim_col_a").GetComponent<InputField>().text, out col_a)) ? col_a : 0;
 
-          Color changed = new Color(pl_x / 255f, pl_y / 255f, pl_z / 255f, pl_a / 255f);
+          Color changed = new Color(col_r / 255f, col_g / 255f, col_b / 255f, col_a / 255f);
           mat_info.material.SetColor("_RimColor", changed);
           GameObject.Find("optmain_col_rim").GetComponent<Image>().color = changed;
 
@@ -190,12 +190,12 @@ public class Evt_InputField : MonoBehaviour
         }
         else if (this.gameObject.name == "optmain_inp_maintex_col_r" || this.gameObject.name == "optmain_inp_maintex_col_g" || this.gameObject.name == "optmain_inp_maintex_col_b" || this.gameObject.name == "optmain_inp_maintex_col_a")
         {
-          float pl_x = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_r").GetComponent<InputField>().text, out pl_x)) ? pl_x : 0;
-          float pl_y = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_g").GetComponent<InputField>().text, out pl_y)) ? pl_y : 0;
-          float pl_z = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_b").GetComponent<InputField>().text, out pl_z)) ? pl_z : 0;
-          float pl_a = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_a").GetComponent<InputField>().text, out pl_a)) ? pl_a : 0;
+          float col_r = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_r").GetComponent<InputField>().text, out col_r)) ? col_r : 0;
+          float col_g = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_g").GetComponent<InputField>().text, out col_g)) ? col_g : 0;
+          float col_b = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_b").GetComponent<InputField>().text, out col_b)) ? col_b : 0;
+          float col_a = (float.TryParse(GameObject.Find("optmain_inp_maintex_col_a").GetComponent<InputField>().text, out col_a)) ? col_a : 0;
 
-          Color changed = new Color(pl_x / 255f, pl_y / 255f, pl_z / 255f, pl_a / 255f);
+          Color changed = new Color(col_r / 255f, col_g / 255f, col_b / 255f, col_a / 255f);
 
           mat_info.material.SetColor("_Color", changed);
           GameObject.Find("optmain_col_maintex").GetComponent<Image>().color = changed;
@@ -204,12 +204,12 @@ public class Evt_InputField : MonoBehaviour
         }
         else if (this.gameObject.name == "optmain_inp_shadetex_col_r" || this.gameObject.name == "optmain_inp_shadetex_col_g" || this.gameObject.name == "optmain_inp_shadetex_col_b" || this.gameObject.name == "optmain_inp_shadetex_col_a")
         {
-          float pl_x = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_r").GetComponent<InputField>().text, out pl_x)) ? pl_x : 0;
-          float pl_y = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_g").GetComponent<InputField>().text, out pl_y)) ? pl_y : 0;
-          float pl_z = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_b").GetComponent<InputField>().text, out pl_z)) ? pl_z : 0;
-          float pl_a = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_a").GetComponent<InputField>().text, out pl_a)) ? pl_a : 0;
+          float col_r = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_r").GetComponent<InputField>().text, out col_r)) ? col_r : 0;
+          float col_g = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_g").GetComponent<InputField>().text, out col_g)) ? col_g : 0;
+          float col_b = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_b").GetComponent<InputField>().text, out col_b)) ? col_b : 0;
+          float col_a = (float.TryParse(GameObject.Find("optmain_inp_shadetex_col_a").GetComponent<InputField>().text, out col_a)) ? col_a : 0;
 
-          Color changed = new Color(pl_x / 255f, pl_y / 255f, pl_z / 255f, pl_a / 255f);
+          Color changed = new Color(col_r / 255f, col_g / 255f, col_b / 255f, col_a / 255f);
           mat_info.material.SetColor("_ShadeColor", changed);
           GameObject.Find("optmain_col_shadetex").GetComponent<Image>().color = changed;
 
@@ -219,11 +219,11 @@ public class Evt_InputField : MonoBehaviour
       else if (parentPanel.name.ToLower() == "bonedialog")
       {
         Evt_boneDialog bdp = parentPanel.GetComponent<Evt_boneDialog>();
-        VRM.VRMSpringBone bdbz = bdp.GetSelectedEffectiveObject().GetComponent<VRM.VRMSpringBone>();
+        VRM.VRMSpringBone spring_bone = bdp.GetSelectedEffectiveObject().GetComponent<VRM.VRMSpringBone>();
         if (this.gameObject.name == "bdopt_inp_stiffness")
         {
           float stiffness_val = (float.TryParse(inp_main.text, out stiffness_val)) ? stiffness_val : 0;
-          bdbz.m_stiffnessForce = stiffness_val;
+          spring_bone.m_stiffnessForce = stiffness_val;
           GameObject.Find("bdopt_slid_stiffness").GetComponent<UnityEngine.UI.Slider>().value = stiffness_val;
 
           return;
@@ -231,22 +231,22 @@ public class Evt_InputField : MonoBehaviour
         else if (this.gameObject.name == "bdopt_inp_gravity")
         {
           float gravity_val = (float.TryParse(inp_main.text, out gravity_val)) ? gravity_val : 0;
-          bdbz.m_gravityPower = gravity_val;
+          spring_bone.m_gravityPower = gravity_val;
           GameObject.Find("bdopt_slid_gravity").GetComponent<UnityEngine.UI.Slider>().value = gravity_val;
 
           return;
         }
         else if (this.gameObject.name == "bdopt_gdir_x" || this.gameObject.name == "bdopt_gdir_y" || this.gameObject.name == "bdopt_gdir_z")
         {
-          float pl_x = (float.TryParse(GameObject.Find("bdopt_gdir_x").GetComponent<InputField>().text, out pl_x)) ? pl_x : 0;
-          float pl_y = (float.TryParse(GameObject.Find("bdopt_gdir_y").GetComponent<InputField>().text, out pl_y)) ? pl_y : 0;
-          float pl_z = (float.TryParse(GameObject.Find("bdopt_gdir_z").GetComponent<InputField>().text, out pl_z)) ? pl_z : 0;
-          bdbz.m_gravityDir = new Vector3(pl_x, pl_y, pl_z);
+          float gdir_x = (float.TryParse(GameObject.Find("bdopt_gdir_x").GetComponent<InputField>().text, out gdir_x)) ? gdir_x : 0;
+          float gdir_y = (float.TryParse(GameObject.Find("bdopt_gdir_y").GetComponent<InputField>().text, out gdir_y)) ? gdir_y : 0;
+          float gdir_z = (float.TryParse(GameObject.Find("bdopt_gdir_z").GetComponent<InputField>().text, out gdir_z)) ? gdir_z : 0;
+          spring_bone.m_gravityDir = new Vector3(gdir_x, gdir_y, gdir_z);
         }
         else if (this.gameObject.name == "bdopt_inp_dragforce")
         {
           float drag_force = (float.TryParse(inp_main.text, out drag_force)) ? drag_force : 0;
-          bdbz.m_dragForce = drag_force;
+          spring_bone.m_dragForce = drag_force;
           GameObject.Find("bdopt_slid_dragforce").GetComponent<UnityEngine.UI.Slider>().value = drag_force;
 
           return;
@@ -271,7 +271,7 @@ public class Evt_InputField : MonoBehaviour
         else if (this.gameObject.name == "bdopt_inp_hitradius")
         {
           float hit_radius = (float.TryParse(inp_main.text, out hit_radius)) ? hit_radius : 0;
-          bdbz.m_hitRadius = hit_radius;
+          spring_bone.m_hitRadius = hit_radius;
           GameObject.Find("bdopt_slid_hitradius").GetComponent<UnityEngine.UI.Slider>().value = hit_radius;
 
           return;
@@ -296,7 +296,7 @@ public class Evt_InputField : MonoBehaviour
         }
         else if (this.gameObject.name == "bdopt_inp_comment")
         {
-          bdbz.m_comment = inp_main.text;
+          spring_bone.m_comment = inp_main.text;
         }
       }
     }

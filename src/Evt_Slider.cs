@@ -66,12 +66,12 @@ public class Evt_Slider : MonoBehaviour
       else if (parentPanel.name == "BoneDialog")
       {
         Evt_boneDialog bdp = parentPanel.GetComponent<Evt_boneDialog>();
-        VRM.VRMSpringBone bdbz = bdp.GetSelectedEffectiveObject().GetComponent<VRM.VRMSpringBone>();
+        VRM.VRMSpringBone spring_bone = bdp.GetSelectedEffectiveObject().GetComponent<VRM.VRMSpringBone>();
 
         if (this.gameObject.name == "bdopt_slid_stiffness")
         {
           float stiffness_val = sld_main.value;
-          bdbz.m_stiffnessForce = stiffness_val;
+          spring_bone.m_stiffnessForce = stiffness_val;
           GameObject.Find("bdopt_inp_stiffness").GetComponent<InputField>().text = stiffness_val.ToString();
 
           return;
@@ -79,7 +79,7 @@ public class Evt_Slider : MonoBehaviour
         else if (this.gameObject.name == "bdopt_slid_gravity")
         {
           float gravity_val = sld_main.value;
-          bdbz.m_gravityPower = gravity_val;
+          spring_bone.m_gravityPower = gravity_val;
           GameObject.Find("bdopt_inp_gravity").GetComponent<InputField>().text = gravity_val.ToString();
 
           return;
@@ -87,7 +87,7 @@ public class Evt_Slider : MonoBehaviour
         else if (this.gameObject.name == "bdopt_slid_dragforce")
         {
           float drag_force = sld_main.value;
-          bdbz.m_dragForce = drag_force;
+          spring_bone.m_dragForce = drag_force;
           GameObject.Find("bdopt_inp_dragforce").GetComponent<InputField>().text = drag_force.ToString();
 
           return;
@@ -95,7 +95,7 @@ public class Evt_Slider : MonoBehaviour
         else if (this.gameObject.name == "bdopt_slid_hitradius")
         {
           float hit_radius = sld_main.value;
-          bdbz.m_hitRadius = hit_radius;
+          spring_bone.m_hitRadius = hit_radius;
           GameObject.Find("bdopt_inp_hitradius").GetComponent<InputField>().text = hit_radius.ToString();
 
           return;

@@ -69,17 +69,17 @@ public class Evt_Toggle : MonoBehaviour
 
         if (this.gameObject.name == "bdopt_chk_enablebone")
         {
-          VRM.VRMSpringBone bz;
-          if (changed.TryGetComponent(out bz))
+          VRM.VRMSpringBone spring_bone;
+          if (changed.TryGetComponent(out spring_bone))
           {
             Object.Destroy(changed.GetComponent<VRM.VRMSpringBone>());
           }
           else
           {
-            bz = changed.AddComponent<VRM.VRMSpringBone>();
+            spring_bone = changed.AddComponent<VRM.VRMSpringBone>();
 
             bdp.GenerateDesitinationVRMSpringBoneList();
-            bz.enabled = tgl_main.isOn;
+            spring_bone.enabled = tgl_main.isOn;
           }
 
           bdp.EnableDefaultInteractable();
