@@ -370,8 +370,8 @@ public class Evt_boneDialog : MonoBehaviour
     {
         var thisBoneObj = GetSelectedEffectiveObject();
 
-        var dd3 = GameObject.Find("bdopt_sel_springbonelist").GetComponent<Evt_Dropdown>();
-        dd3.oldvalue = -1;
+        var spboneEvt = GameObject.Find("bdopt_sel_springbonelist").GetComponent<Evt_Dropdown>();
+        spboneEvt.oldvalue = -1;
 
         if (EnableSpringBone.isOn)
         {
@@ -445,7 +445,7 @@ public class Evt_boneDialog : MonoBehaviour
 
         if (AddToSpringBone.isOn)
         {
-            dd3.IsFire = false;
+            spboneEvt.IsFire = false;
 
             // index取得
             int dstInc = SpringBoneList.FindIndex(match =>
@@ -459,9 +459,9 @@ public class Evt_boneDialog : MonoBehaviour
 
             // VRMデータ選択状態更新
             GameObject.Find("bdopt_sel_springbonelist").GetComponent<Dropdown>().SetValueWithoutNotify(dstInc);
-            dd3.oldvalue = dstInc;
+            spboneEvt.oldvalue = dstInc;
 
-            dd3.IsFire = true;
+            spboneEvt.IsFire = true;
         }
     }
 

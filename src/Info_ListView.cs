@@ -34,14 +34,14 @@ public class Info_ListView : MonoBehaviour
         // parentpanelのオブジェクト名称によって分ける
         if (this.parentPanel.name.ToLower() == "partspanel")
         {
-            Evt_partsPanel tmpPanelsPanel = this.parentPanel.GetComponent<Evt_partsPanel>();
+            Evt_partsPanel tmpPartsPanel = this.parentPanel.GetComponent<Evt_partsPanel>();
 
-            tmpPanelsPanel.ChangeSelectedState4Object(this.gameObject);
-            tmpPanelsPanel.EnableDefaultInteractable(true);
+            tmpPartsPanel.ChangeSelectedState4Object(this.gameObject);
+            tmpPartsPanel.EnableDefaultInteractable(true);
             
             // In every branch, input setup runs last, after selection and interactable state are
             // changed.
-            tmpPanelsPanel.SetupInputComponent();
+            tmpPartsPanel.SetupInputComponent();
         }
         else if (this.parentPanel.name.ToLower() == "shaderdialog")
         {

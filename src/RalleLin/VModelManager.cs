@@ -909,46 +909,46 @@ namespace RalleLin
 
             bool isResized = false;
             if (target == null) return isResized;
-            SkinnedMeshRenderer smr_face = target.GetComponent<SkinnedMeshRenderer>();
-            Debug.Log(smr_face.sharedMaterials[0].mainTexture);
-            for (int i = 0; i < smr_face.sharedMaterials.Length; i++)
+            SkinnedMeshRenderer smr_target = target.GetComponent<SkinnedMeshRenderer>();
+            Debug.Log(smr_target.sharedMaterials[0].mainTexture);
+            for (int i = 0; i < smr_target.sharedMaterials.Length; i++)
             {
-                if (smr_face.sharedMaterials[i].mainTexture != null && (smr_face.sharedMaterials[i].mainTexture.width > MaximumSize || smr_face.sharedMaterials[i].mainTexture.height > MaximumSize))
+                if (smr_target.sharedMaterials[i].mainTexture != null && (smr_target.sharedMaterials[i].mainTexture.width > MaximumSize || smr_target.sharedMaterials[i].mainTexture.height > MaximumSize))
                 {
-                    Texture mt = new Texture2D(smr_face.sharedMaterials[i].mainTexture.width / 2, smr_face.sharedMaterials[i].mainTexture.height / 2);
-                    Graphics.ConvertTexture(smr_face.sharedMaterials[i].mainTexture, mt);
-                    smr_face.sharedMaterials[i].SetTexture("_MainTex", mt);
+                    Texture mt = new Texture2D(smr_target.sharedMaterials[i].mainTexture.width / 2, smr_target.sharedMaterials[i].mainTexture.height / 2);
+                    Graphics.ConvertTexture(smr_target.sharedMaterials[i].mainTexture, mt);
+                    smr_target.sharedMaterials[i].SetTexture("_MainTex", mt);
 
-                    Texture st = smr_face.sharedMaterials[i].GetTexture("_ShadeTexture");
+                    Texture st = smr_target.sharedMaterials[i].GetTexture("_ShadeTexture");
                     if (st != null)
                     {
                         if (st.width > MaximumSize || st.height > MaximumSize)
                         {
                             Texture st_mt = new Texture2D(st.width / 2, st.height / 2);
                             Graphics.ConvertTexture(st, st_mt);
-                            smr_face.sharedMaterials[i].SetTexture("_ShadeTexture", st_mt);
+                            smr_target.sharedMaterials[i].SetTexture("_ShadeTexture", st_mt);
                         }
                     }
 
-                    Texture rt = smr_face.sharedMaterials[i].GetTexture("_RimTexture");
+                    Texture rt = smr_target.sharedMaterials[i].GetTexture("_RimTexture");
                     if (rt != null)
                     {
                         if (rt.width > MaximumSize || rt.height > MaximumSize)
                         {
                             Texture rt_mt = new Texture2D(rt.width / 2, rt.height / 2);
                             Graphics.ConvertTexture(rt, rt_mt);
-                            smr_face.sharedMaterials[i].SetTexture("_RimTexture", rt_mt);
+                            smr_target.sharedMaterials[i].SetTexture("_RimTexture", rt_mt);
                         }
                     }
 
-                    Texture bt = smr_face.sharedMaterials[i].GetTexture("_BumpMap");
+                    Texture bt = smr_target.sharedMaterials[i].GetTexture("_BumpMap");
                     if (bt != null)
                     {
                         if (bt.width > MaximumSize || bt.height > MaximumSize)
                         {
                             Texture bt_mt = new Texture2D(bt.width / 2, bt.height / 2);
                             Graphics.ConvertTexture(bt, bt_mt);
-                            smr_face.sharedMaterials[i].SetTexture("_BumpMap", bt_mt);
+                            smr_target.sharedMaterials[i].SetTexture("_BumpMap", bt_mt);
                         }
                     }
 
